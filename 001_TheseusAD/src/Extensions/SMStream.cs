@@ -1,0 +1,4 @@
+namespace TheseusAD.Extensions
+{
+    internal class SMStream { }
+}
