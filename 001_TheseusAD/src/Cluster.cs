@@ -31,7 +31,7 @@ namespace TheseusAD {
             double rotation = MathUtils.AngleBetween(oriNodePoint, periNodePoint);
             Point workingPoint = MathUtils.TranslatePoint(oriNodePoint, rotation, distFromOriNode);
 
-            if (App.DebugMarkThreads) {
+            if (TheseusAD.App.DebugMarkThreads) {
                 Web.MarkedThreads.Add(new Thread(
                     new Node(oriNodePoint, "Radius", radius.CId, true), new Node(periNodePoint, "Radius", radius.CId, true)));
             }
@@ -106,7 +106,7 @@ namespace TheseusAD {
             // segment.
             radius.GetThreadNear(newNodePoint, out startNode, out endNode);
 
-            if (App.DebugMarkThreads) {
+            if (TheseusAD.App.DebugMarkThreads) {
                 Web.MarkedThreads.Add(new Thread(startNode, endNode));
             }
 

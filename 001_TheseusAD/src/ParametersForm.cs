@@ -145,6 +145,7 @@ namespace TheseusAD
                 // SetDefaultValuesButton has run, or when the caller set Facts to StartupFacts.
                 RuleSystem.StartupFacts[kvp.Key].SetValue(kvp.Value.Value.ToString());
             }
+            RuleSystem.AdjustDynamicFacts();
 
             ValuesEditedAndUnsaved = false;
             Close();
@@ -154,7 +155,7 @@ namespace TheseusAD
         {
             // Example: a maximum aux spacing of 20 gives a loop size of 35, leg lengths
             // Round(14.7) = 15 and prosoma distance Round(5.6) = 6.
-            double loopSize = App.World.Web.GetMaxAuxSpiralSpacing()*1.75;       // distance between spiral loops * 1.75 = loop size
+            double loopSize = TheseusAD.App.World.Web.GetMaxAuxSpiralSpacing()*1.75;       // distance between spiral loops * 1.75 = loop size
             double maxDist;
 
             // legLengthRight

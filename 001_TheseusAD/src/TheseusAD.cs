@@ -67,7 +67,7 @@ namespace TheseusAD
 
         public static bool ViewWebLegend = false;
 
-        public string DesktopFilename = UserAppDataPath + @"desktop.txt";
+        public string DesktopFilename = UserAppDataPath + @"\desktop.txt";
 
         private IContainer components;
         private MenuStrip MainMenuStrip;

@@ -159,7 +159,7 @@ namespace TheseusAD
         public void Render(Graphics g)
         {
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-            Web.G = g;
+            Web.Canvas = g;
             Web.Render();
 
             // (0,0) is treated as "spider not placed yet", so a spider placed exactly at the
