@@ -223,8 +223,8 @@ namespace TheseusAD
             // A move in or move out in this step changes the spacing on purpose, so the comparison
             // would report a false loss; a too-small spiral distance already has its own status,
             // which must not be overwritten.
-            if (LowCog.GetFact("auxThreadChange").Value == "moveOut") return;
-            if (LowCog.GetFact("auxThreadChange").Value == "moveIn") return;
+            if (LowCog.GetFact("auxThreadChange").Value == "movedOut") return;
+            if (LowCog.GetFact("auxThreadChange").Value == "movedIn") return;
             if (LowCog.GetFact("actionStatus").Value == "tooSmallSpiralDist") return;
 
             // The threshold is compared in the same unit GetCutAngle returns.
@@ -233,8 +233,8 @@ namespace TheseusAD
 
         public void ConsiderReverse()
         {
-            if (LowCog.GetFact("auxThreadChange").Value == "moveOut") return;
-            if (LowCog.GetFact("auxThreadChange").Value == "moveIn") return;
+            if (LowCog.GetFact("auxThreadChange").Value == "movedOut") return;
+            if (LowCog.GetFact("auxThreadChange").Value == "movedIn") return;
             if (LowCog.GetFact("actionStatus").Value == "tooSmallSpiralDist") return;
 
             // Fires when spacing shrank by more than lostSpaceThreshold. Example: last 8, now 5,
@@ -245,13 +245,13 @@ namespace TheseusAD
 
         public void ConsiderRevPeters()
         {
-            if (LowCog.GetFact("auxThreadChange").Value == "moveOut") return;
-            if (LowCog.GetFact("auxThreadChange").Value == "moveIn") return;
+            if (LowCog.GetFact("auxThreadChange").Value == "movedOut") return;
+            if (LowCog.GetFact("auxThreadChange").Value == "movedIn") return;
             if (LowCog.GetFact("actionStatus").Value == "tooSmallSpiralDist") return;
 
             // Same check as ConsiderReverse, but only while the peripheral leg's crossing is the
-            // frame. The value compared is the lowercase "frame", while the rules test "Frame".
-            if ((LowCog.GetFact("perTouchSenseCross").Value == "frame") &&
+            // frame.
+            if ((LowCog.GetFact("perTouchSenseCross").Value == "Frame") &&
                 (LowCog.GetFact("lastCapPropDist").dValue > LowCog.GetFact("capPropDist").dValue + LowCog.GetFact("lostSpaceThreshold").dValue))
                 LowCog.PutFact("actionStatus", "muchSpaceLost");
         }

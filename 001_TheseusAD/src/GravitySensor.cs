@@ -60,15 +60,13 @@ namespace TheseusAD
             // Because of operator precedence, this is true when the angle shrank since the last
             // frame: angle - last < last - angle is the same as angle < last.
             bool newIncreasingFrame = angle - LastBodyAngle < (LastBodyAngle) - angle;
-            // The stored angle is updated before the comparison below, so GetRelativeAngle
-            // compares the angle with itself.
-            LastBodyAngle = angle;
 
             // compute a continuous "is the body rotating" function:
             if (MathUtils.GetRelativeAngle(angle, (double)LastBodyAngle) > 1.5708)
 				HasAngleIncreased = !HasAngleIncreased;
             else
 				HasAngleIncreased = newIncreasingFrame; 
+            LastBodyAngle = angle;
             
             return HasAngleIncreased;
         }

@@ -48,8 +48,7 @@ namespace TheseusAD
         {
             RegisterHandling();
 
-            // Tested as "Frame" here, while ConsiderRevPeters tests "frame". Facts are compared by
-            // exact string.
+            // Facts are compared by exact string, and the touch sensor reports cluster names.
             if ((IsFactValue("perTouchSenseCross", "CapSpiral") ||
                 IsFactValue("perTouchSenseCross", "Frame")))
             {
