@@ -103,6 +103,7 @@ namespace EvdeFen
 
         public void AddChain(int x, int y, int numNodes, int nodeDist, bool attachedAtStart, bool attachedAtEnd)
         {
+            int n0 = Nodes.Count;
             for (int i = 0; i < numNodes; i++)
             {
                 double m = M;
@@ -115,31 +116,28 @@ namespace EvdeFen
             }
             for (int i = 1; i < numNodes; i++)
             {
-                // Links use Nodes[i-1] counting from the start of the whole list, so the chain is
-                // linked correctly only when the list was empty beforehand.
-                Springs.Add(new Spring2D(Nodes[i-1], Nodes[i], K, B, IsString, D));
+                Springs.Add(new Spring2D(Nodes[n0 + i - 1], Nodes[n0 + i], K, B, IsString, D));
             }
         }
 
         public void AddWebY(int x, int y, int nodeDist)
         {
-            // Uses fixed indexes 0 to 3, so the web connects correctly only when the system had no
-            // nodes before.
+            int n0 = Nodes.Count;
             Nodes.Add(new Node2D(x - nodeDist, y - nodeDist , -1));
             Nodes.Add(new Node2D(x + nodeDist, y - nodeDist , -1));
             Nodes.Add(new Node2D(x , y + nodeDist, -1));
             Nodes.Add(new Node2D(x, y, SpringSystem2D.M));
-            Springs.Add(new Spring2D(Nodes[0], Nodes[3], K, B, true, D));
-            Springs.Add(new Spring2D(Nodes[1], Nodes[3], K, B, true, D));
-            Springs.Add(new Spring2D(Nodes[2], Nodes[3], K, B, true, D));
+            Springs.Add(new Spring2D(Nodes[n0], Nodes[n0 + 3], K, B, true, D));
+            Springs.Add(new Spring2D(Nodes[n0 + 1], Nodes[n0 + 3], K, B, true, D));
+            Springs.Add(new Spring2D(Nodes[n0 + 2], Nodes[n0 + 3], K, B, true, D));
         }
 
         public void AddWebBridge(int x, int y, int nodeDist)
         {
+            int n0 = Nodes.Count;
             Nodes.Add(new Node2D(x - nodeDist, y, -1));
             Nodes.Add(new Node2D(x + nodeDist, y, -1));
-            // Fixed indexes 0 and 1 assume an empty node list.
-            Springs.Add(new Spring2D(Nodes[0], Nodes[1], K, B, true, D));
+            Springs.Add(new Spring2D(Nodes[n0], Nodes[n0 + 1], K, B, true, D));
         }
 
         public void Update()

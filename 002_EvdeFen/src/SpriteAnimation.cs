@@ -168,23 +168,25 @@ namespace EvdeFen
             Bitmap = new Bitmap(PathSpriteSheets + filename);
             // The color at pixel (1,1) becomes transparent everywhere, so the sheet must be at
             // least 2×2 and its background must match that pixel.
-            Bitmap.MakeTransparent(Bitmap.GetPixel(1, 1));
+            Color transparentColor = Bitmap.GetPixel(1, 1);
+            Bitmap.MakeTransparent(transparentColor);
 
             BitmapHorFlipped = new Bitmap(PathSpriteSheets + filename);
             // The transparent color is taken before flipping, so all four copies share the key
-            // color of the unflipped pixel (1,1).
-            BitmapHorFlipped.MakeTransparent(BitmapHorFlipped.GetPixel(1, 1));
+            // color of the unflipped pixel (1,1). Each copy is made transparent after its flip,
+            // since libgdiplus (Mono) leaves a bitmap unflipped once MakeTransparent has run.
             BitmapHorFlipped.RotateFlip(RotateFlipType.RotateNoneFlipX);
+            BitmapHorFlipped.MakeTransparent(transparentColor);
 
             BitmapVerFlipped = new Bitmap(PathSpriteSheets + filename);
-            BitmapVerFlipped.MakeTransparent(BitmapVerFlipped.GetPixel(1, 1));
             // Rotate180FlipX is the same as a vertical flip.
             BitmapVerFlipped.RotateFlip(RotateFlipType.Rotate180FlipX);
+            BitmapVerFlipped.MakeTransparent(transparentColor);
 
             BitmapHorVerFlipped = new Bitmap(PathSpriteSheets + filename);
-            BitmapHorVerFlipped.MakeTransparent(BitmapHorVerFlipped.GetPixel(1, 1));
             // A 180° rotation equals flipping both horizontally and vertically.
             BitmapHorVerFlipped.RotateFlip(RotateFlipType.Rotate180FlipNone);
+            BitmapHorVerFlipped.MakeTransparent(transparentColor);
         }
 
         /// <summary>
@@ -226,8 +228,8 @@ namespace EvdeFen
             else if (dir == -1) // left
             {
                 // For a 256-pixel-wide sheet and a frame with Left 32 and Width 32, this gives 256
-                // - 32 - 32 - 1 = 191 as the left edge in the mirrored copy.
-                srcBounds = new Rectangle(Bitmap.Size.Width - frameBounds.Left - frameBounds.Width - 1,
+                // - 32 - 32 = 192 as the left edge in the mirrored copy.
+                srcBounds = new Rectangle(Bitmap.Size.Width - frameBounds.Left - frameBounds.Width,
                                             frameBounds.Top,
                                             frameBounds.Width,
                                             frameBounds.Height);
@@ -235,7 +237,7 @@ namespace EvdeFen
             else if (dir == -2) // up
             {
                 srcBounds = new Rectangle(frameBounds.Left,
-                                            Bitmap.Size.Height - frameBounds.Top - frameBounds.Height - 1,
+                                            Bitmap.Size.Height - frameBounds.Top - frameBounds.Height,
                                             frameBounds.Width,
                                             frameBounds.Height);
             }
@@ -243,8 +245,8 @@ namespace EvdeFen
             {
                 // Any dir other than 1, -1 or -2 falls here and uses the copy flipped on both
                 // axes.
-                srcBounds = new Rectangle(Bitmap.Size.Width - frameBounds.Left - frameBounds.Width - 1,
-                                            Bitmap.Size.Height - frameBounds.Top - frameBounds.Height-1,
+                srcBounds = new Rectangle(Bitmap.Size.Width - frameBounds.Left - frameBounds.Width,
+                                            Bitmap.Size.Height - frameBounds.Top - frameBounds.Height,
                                             frameBounds.Width,
                                             frameBounds.Height);
             }
