@@ -28,7 +28,7 @@ namespace Tests
             };
             Application.Idle += idle;
             typeof(TheseusAD.TheseusAD).Assembly.EntryPoint.Invoke(null, null);
-            Assert.Equal("True S347_1104 2019-11-04 16 36 True", seen);
+            Assert.Equal("True S347_1104 2019-11-04 16 45 True", seen);
         }
 
         [Fact]
@@ -135,7 +135,7 @@ namespace Tests
             Assert.True(app.World.Web.CapSpiral.Nodes.Count > 1);
             Click(app, "InitSpiderMenuItem");
             Assert.Single(app.World.Web.CapSpiral.Nodes);
-            Assert.Equal(35, app.World.Web.AuxSpiral.Nodes.Count(n => n.ThreadConnected));
+            Assert.Equal(44, app.World.Web.AuxSpiral.Nodes.Count(n => n.ThreadConnected));
             Assert.NotEqual(new Point(0, 0), app.World.GetSpiderPos());
             Assert.EndsWith("Simulation Step : 000", app.Text);
             Assert.Equal("spiralTracking", Status(app));
@@ -190,7 +190,7 @@ namespace Tests
             Click(app, "RunToCompletionMenuItem");
             Assert.Equal("webFinished", Status(app));
             Assert.False(app.World.Spider.IsActive);
-            Assert.True(app.World.Web.CapSpiral.Nodes.Count > 30);
+            Assert.True(app.World.Web.CapSpiral.Nodes.Count > 100);
             app.Close();
         }
 
