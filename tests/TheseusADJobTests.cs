@@ -331,8 +331,9 @@ namespace Tests
         static void ClickWebPoint(TheseusAD.TheseusAD app, Point p)
         {
             float f = app.World.Web.GetWebTimesWindowScale() * app.UserScale;
-            int x = (int)Math.Round(Get<float>(app, "X0Web") + app.UserTranslate.X + p.X * f);
-            int y = (int)Math.Round(Get<float>(app, "Y0Web") + app.UserTranslate.Y + p.Y * f);
+            Point pan = app.UserTranslate;
+            int x = (int)Math.Round(Get<float>(app, "X0Web") + pan.X + p.X * f);
+            int y = (int)Math.Round(Get<float>(app, "Y0Web") + pan.Y + p.Y * f);
             Raise(app, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
         }
 
