@@ -37,16 +37,6 @@ namespace Tests
             return (T)f.GetValue(f.IsStatic ? null : o);
         }
 
-        public static void Set(object o, string name, object value)
-        {
-            o.GetType().GetField(name, Any).SetValue(o, value);
-        }
-
-        public static object Call(object o, string name, params object[] args)
-        {
-            return o.GetType().GetMethod(name, Any).Invoke(o, args);
-        }
-
         public static void Click(object form, string menuItemOrButton)
         {
             object item = Get<object>(form, menuItemOrButton);
