@@ -94,7 +94,7 @@ namespace Tests
             Click(form, "CalibrateToCurrentWebButton");
             double loop = app.World.Web.GetMaxAuxSpiralSpacing() * 1.75;
             Assert.Equal((decimal)Math.Round(loop * 0.42), boxes["legLengthRight"].Value);
-            Assert.Equal(Math.Round(loop * 0.16), RuleSystem.StartupFacts["legsProsomaDistance"].dValue);
+            Assert.Equal((decimal)Math.Round(loop * 0.16), boxes["legsProsomaDistance"].Value);
             Click(form, "SetDefaultValuesButton");
             Assert.Equal(120, boxes["legLengthLeft"].Value);
             Assert.Equal(120, RuleSystem.StartupFacts["legLengthRight"].dValue);
@@ -115,6 +115,7 @@ namespace Tests
             Click(app, "EditParametersMenuItem");
             form = Get<ParametersForm>(app, "ParametersForm");
             Get<Dictionary<string, NumericUpDown>>(form, "ValueTextBoxes")["targetMeshSize"].Value = 30;
+            Click(form, "CalibrateToCurrentWebButton");
             string asked = null;
             WhenDialogOpens(d => { asked = d.Text; Find<Button>(d, b => b.Text.Contains("No")).PerformClick(); return true; });
             Click(form, "CancelButton");
@@ -124,6 +125,7 @@ namespace Tests
             Click(form, "CancelButton");
             Assert.False(form.Visible);
             Assert.Equal(20, RuleSystem.StartupFacts["targetMeshSize"].dValue);
+            Assert.Equal(46, RuleSystem.StartupFacts["legsProsomaDistance"].dValue);
             app.Close();
         }
 
@@ -174,9 +176,15 @@ namespace Tests
             var app = NewApp();
             Click(app, "InitSpiderMenuItem");
             var t = new Timer { Interval = 500 };
-            t.Tick += (s, e) => { t.Stop(); Raise(app.RTB, "OnKeyDown", new KeyEventArgs(Keys.Escape)); };
+            t.Tick += (s, e) => { t.Stop(); Raise(app, "OnKeyDown", new KeyEventArgs(Keys.Escape)); };
             t.Start();
+            // Should the form miss the key, this later Escape on the log box ends the run instead.
+            var late = new Timer { Interval = 5000 };
+            late.Tick += (s, e) => { late.Stop(); Raise(app.RTB, "OnKeyDown", new KeyEventArgs(Keys.Escape)); };
+            late.Start();
             Click(app, "RunMenuItem");
+            Assert.True(late.Enabled);
+            late.Stop();
             Assert.True(app.World.Spider.IsActive);
             Assert.DoesNotContain("Step : 000", app.Text);
             Assert.True(app.RTB.Visible);
@@ -313,7 +321,11 @@ namespace Tests
                       + Int(2) + Pts(500, 450, 500, 300, 500, 100) + Pts(500, 550, 500, 700, 500, 900)
                       + Pts(500, 300, 500, 700) + Pts() + Pts(500, 450, 500, 550);
             File.WriteAllText(dir + "W1.TV", tv);
-            new WebFileConverter().ConvertFiles(dir, dir, new[] { "W1" });
+            // Under a culture whose date separator is a dot, the file still holds slashes.
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { new WebFileConverter().ConvertFiles(dir, dir, new[] { "W1" }); }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
 
             var web = new Web();
             web.Load(dir + "W1.txt");

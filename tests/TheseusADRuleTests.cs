@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using EvdeFen;
 using TheseusAD;
 using Xunit;
 using static Tests.Ui;
@@ -131,9 +133,9 @@ namespace Tests
             world.SetSpider(new Point(0, 0), 3.0);
             Assert.True(sensor.IsAngleIncreasing());
             world.SetSpider(new Point(0, 0), 2.9);
-            Assert.True(sensor.IsAngleIncreasing());
-            world.SetSpider(new Point(0, 0), 3.0);
             Assert.False(sensor.IsAngleIncreasing());
+            world.SetSpider(new Point(0, 0), 3.0);
+            Assert.True(sensor.IsAngleIncreasing());
             Assert.Equal("neutral", sensor.GetMovementEffort());
             world.SetSpider(new Point(0, 0), -Math.PI / 2);
             Assert.Equal("heavy", sensor.GetMovementEffort());
@@ -194,6 +196,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ClusterEdgeCases()
+        {
+            Web web = App.World.Web;
+            Point p = web.Radii[0].Nodes[2].Point;
+            Assert.Single(new Cluster(web, "Hub", 0, new List<Node> { new Node(p, "Hub", 0, true) }).Nodes);
+
+            web.CapSpiral.AddCapSpiralNode(new Node(p, "CapSpiral", 1, true), web.Radii[0]);
+            Assert.Equal(2, MathUtils.PointDist(p, web.CapSpiral.Nodes.Last().Point), 0);
+
+            var lone = new Cluster(web, "AuxSpiral", 0, new List<Node> {
+                new Node(new Point(0, 0), "AuxSpiral", 0, false), new Node(p, "AuxSpiral", 0, true), new Node(new Point(9, 9), "AuxSpiral", 0, true) });
+            using (var g = Graphics.FromImage(new Bitmap(50, 50))) lone.RenderThreads(g);
+        }
+
+        [Fact]
         public void JointsFollowThreadRemoval()
         {
             Cluster aux = App.World.Web.AuxSpiral;
@@ -214,6 +231,7 @@ namespace Tests
         public void WebSaveAsLoadsBackTheSame()
         {
             var web = App.World.Web;
+            web.Comment = "made up: 16 radii";
             string file = Path.Combine(Path.GetTempPath(), "roundtrip_web.txt");
             web.SaveAs(file);
             var back = new Web();
@@ -252,6 +270,7 @@ namespace Tests
 
             Motor right = world.Spider.RightFrontLeg.Motor;
             world.SetSpiderLegNode("rightFront", null);
+            world.CutAuxSpiralThread(right, 0);
             Assert.Equal("failed", world.MoveLegToNode(right, 0, false));
             Assert.Contains("*** Movement failed!! *** : leg (rightFront) not attached.", App.RTB.Text);
 

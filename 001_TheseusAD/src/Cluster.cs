@@ -110,7 +110,7 @@ namespace TheseusAD {
                 Web.MarkedThreads.Add(new Thread(startNode, endNode));
             }
 
-            newNodePoint = MathUtils.ClosestPointFromLine(startNode.Point, endNode.Point, node.Point);
+            newNodePoint = MathUtils.ClosestPointFromLine(startNode.Point, endNode.Point, newNodePoint);
             var cNode = new Node(newNodePoint, "CapSpiral", 0, false);
             cNode.IsJoint = true;
             var rConNode = new Node(newNodePoint, "Radius", radius.CId, true);
@@ -436,7 +436,7 @@ namespace TheseusAD {
                 return;
             }
             // A cluster should always be line-like and not closed.
-            if (nodes.First().Point == nodes.Last().Point) {
+            if (nodes.Count() > 1 && nodes.First().Point == nodes.Last().Point) {
                 nodes.RemoveAt(nodes.Count() - 1);
             }
             // Hub and Frame are connected by default
@@ -481,7 +481,8 @@ namespace TheseusAD {
                         tempLine.AddRange(line);
                         RPoints.Add(tempLine.ToArray());
                     }
-                    foreach (var points in RPoints) {
+                    // A run of fewer than two points has no line to draw.
+                    foreach (var points in RPoints.Where(a => a.Length > 1)) {
                         g.DrawLines(pen, points);
                     }
                 }
@@ -500,6 +501,7 @@ namespace TheseusAD {
                     }
                 }
             }
+            pen.Dispose();
         }
 
         public void RenderNodes(Graphics g) {
@@ -519,6 +521,7 @@ namespace TheseusAD {
                 foreach (Rectangle rect in RRectangles) {
                     g.FillEllipse(brush, rect);
                 }
+                brush.Dispose();
             }
         }
 

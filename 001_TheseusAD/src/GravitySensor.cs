@@ -57,9 +57,8 @@ namespace TheseusAD
             // current one and the result counts as not increasing.
             LastBodyAngle = LastBodyAngle == null ? angle : LastBodyAngle;
 
-            // Because of operator precedence, this is true when the angle shrank since the last
-            // frame: angle - last < last - angle is the same as angle < last.
-            bool newIncreasingFrame = angle - LastBodyAngle < (LastBodyAngle) - angle;
+            // True when the angle grew since the last frame.
+            bool newIncreasingFrame = angle > LastBodyAngle;
 
             // compute a continuous "is the body rotating" function:
             if (MathUtils.GetRelativeAngle(angle, (double)LastBodyAngle) > 1.5708)

@@ -160,19 +160,16 @@ namespace TheseusAD
 
             // legLengthRight
             maxDist = Math.Round(loopSize * 0.42);            // Assuming legLenght is about 42% of spiral loop length.
-            // Facts are updated at once here; changing ValueTextBoxes also sets the unsaved flag,
-            // so closing without OK still prompts.
-            Facts["legLengthRight"].SetValue(maxDist.ToString("0.0"));
+            // Only the boxes change here; OK writes them to the facts. Changing ValueTextBoxes
+            // also sets the unsaved flag, so closing without OK still prompts.
             ValueTextBoxes["legLengthRight"].Value = (decimal)maxDist;
 
             // legLengthLeft
             maxDist = Math.Round(loopSize * 0.42);            // Assuming legLenght is about 42% of spiral loop length.
-            Facts["legLengthLeft"].SetValue(maxDist.ToString("0.0"));
             ValueTextBoxes["legLengthLeft"].Value = (decimal)maxDist;
 
             // legsProsomaDistance
             maxDist = Math.Round(loopSize * 0.16);        // Assuming legsProsomaDistance is about 16% of spiral loop length.
-            Facts["legsProsomaDistance"].SetValue(maxDist.ToString("0.0"));
             ValueTextBoxes["legsProsomaDistance"].Value = (decimal)maxDist;
         }
 

@@ -85,6 +85,7 @@ namespace TheseusAD
             }
             // DrawPolygon also closes the shape, joining the last point back to the first.
             g.DrawPolygon(pen, GridPoints);
+            pen.Dispose();
 
             // The translation is undone so that callers get the transform back unchanged.
             g.TranslateTransform(-xOff, -yOff);
@@ -121,7 +122,7 @@ namespace TheseusAD
             // the ruler sits inset by (xOff, yOff).
             Rectangle rect = new Rectangle(0, 0, XX + CM(10.0) + XX, YY + RulerHeight + CM(0.2) + YY);
 
-            g.FillRectangle(new SolidBrush(Color.FromArgb(50, 0, 255, 0)), rect);
+            using (var brush = new SolidBrush(Color.FromArgb(50, 0, 255, 0))) g.FillRectangle(brush, rect);
             g.DrawRectangle(Pens.DimGray, rect);
 
             g.TranslateTransform(xOff, yOff);
@@ -156,6 +157,7 @@ namespace TheseusAD
                 int pos = CM(x * 0.1);
                 g.DrawLine(Pens.White, pos, 0, pos, SecondaryMarkingHeight);
             }
+            txtFormat.Dispose();
 
             g.TranslateTransform(-xOff, -yOff);
         }
@@ -195,7 +197,7 @@ namespace TheseusAD
                                             width + 12 * (int)deltaXsmall,
                                             2 * (int)deltaXsmall + height + 50);
 
-            g.FillRectangle(new SolidBrush(Color.FromArgb(50, 0, 0, 255)), rect);
+            using (var brush = new SolidBrush(Color.FromArgb(50, 0, 0, 255))) g.FillRectangle(brush, rect);
             g.DrawRectangle(Pens.DimGray, rect);
             for (int i = 0; i < 11; i++)
             {
@@ -224,6 +226,7 @@ namespace TheseusAD
                 int pos = (int)Math.Round(deltaXsmall * i);
                 g.DrawLine(Pens.White, pos, 0, pos, heightSecSmall);
             }
+            txtFormat.Dispose();
             
             // Go back to origin of the web/main rendering/whatever
             g.TranslateTransform(-origin.X, -origin.Y);

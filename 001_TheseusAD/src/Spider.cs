@@ -171,6 +171,7 @@ namespace TheseusAD
 
             RenderPassiveLeg(g, penPassive, bodyPos, oppBodyAngle, 1.91986, 60);
             RenderPassiveLeg(g, penPassive, bodyPos, oppBodyAngle, -1.91986, 60);
+            penPassive.Dispose();
         }
 
 		/// <summary>
@@ -195,6 +196,7 @@ namespace TheseusAD
             Point direcPos = MathUtils.TranslatePoint(legPos, oppBodyAngle, dist);
 
             g.DrawLine(penFront, legPos, direcPos);
+            penFront.Dispose();
         }
 
 		/// <summary>
@@ -225,6 +227,7 @@ namespace TheseusAD
             RenderCircle(g, b, MathUtils.TranslatePoint(bodyPos, oppBodyAngle, 75), 20);
             RenderCircle(g, b, MathUtils.TranslatePoint(bodyPos, oppBodyAngle, 85), 15);
             RenderCircle(g, b, MathUtils.TranslatePoint(bodyPos, oppBodyAngle, 95), 5);
+            b.Dispose();
 
         }
 

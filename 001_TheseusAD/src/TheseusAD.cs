@@ -121,6 +121,8 @@ namespace TheseusAD
             MouseMove += MainForm_MouseMove;
 
             RTB.KeyDown += RTB_KeyDown;
+            // While a run hides RTB, the form itself gets the keys, Escape among them.
+            KeyDown += RTB_KeyDown;
             MouseWheel += RTB_MouseWheel;
 
             // Startup facts are loaded with verbose output off, then it is switched back on for
@@ -731,7 +733,7 @@ namespace TheseusAD
         
         private void RenderWebInfo(Graphics g)
         {
-            g.FillRectangle(new SolidBrush(RTB.BackColor), NodeInfoViewRect);
+            using (var brush = new SolidBrush(RTB.BackColor)) g.FillRectangle(brush, NodeInfoViewRect);
             g.DrawRectangle(Pens.LightGray, NodeInfoViewRect);
 
             if (World == null) return;

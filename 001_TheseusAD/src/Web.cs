@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.IO;
 using System.Drawing;
@@ -56,7 +57,7 @@ namespace TheseusAD
 
         public void UpdateMinAndMaxXY()
         {
-            MinXY = new Point(10000, 1000);
+            MinXY = new Point(10000, 10000);
             MaxXY = new Point(0, 0);
 
             if (Frame != null && Frame.Nodes.Count > 0)
@@ -154,7 +155,7 @@ namespace TheseusAD
             while (!readComplete)
             {
                 string line = r.ReadLine();
-                readComplete = line.Trim() == "";
+                readComplete = line == null || line.Trim() == "";
                 if (!readComplete)
                 {
                     foreach (Point p in ReadPoints(line))
@@ -177,43 +178,51 @@ namespace TheseusAD
             string unit = "";
             StreamReader r = new StreamReader(filename);
 
-            while ((line = r.ReadLine()) != null)
+            // The reader is closed even when a line fails to parse.
+            try
             {
-                if (line.Trim() != "")
+                while ((line = r.ReadLine()) != null)
                 {
-                    if (line.Contains(": "))
+                    if (line.Trim() != "")
                     {
-                        var s = line.Split(':');
-                        var name = s[0].Trim();
-                        var value = s[1].Trim();
+                        if (line.Contains(": "))
+                        {
+                            // Split at the first colon only, so a value keeps its own colons.
+                            var s = line.Split(new[] { ':' }, 2);
+                            var name = s[0].Trim();
+                            var value = s[1].Trim();
 
-                        if (name == "FileVersion") FileVersion = value;
-                        if (name == "Name") Name = value;
-                        if (name == "Treatment") Treatment = value;
-                        if (name == "Comment") Comment = value;
-                        if (name == "RegistProgName") RegistProgName = value;
-                        if (name == "RegistTechName") RegistTechName = value;
-                        if (name == "RegistDateTime") RegistDateTime = DateTime.ParseExact(value + ":" + s[2].Trim(), "yyyy/MM/dd HH:mm", null);
-                        if (name == "Origin") Origin = ReadPoint(value);
-                        if (name == "XCal") realityorigin = ReadPoint(value);
-                        if (name == "YCal") realityx = ReadPoint(value);
-                        if (name == "ZCal") realityy = ReadPoint(value);
-                        if (name == "Unit") unit = value;
-                        if (name == "NumRadii") int.Parse(value);
+                            if (name == "FileVersion") FileVersion = value;
+                            if (name == "Name") Name = value;
+                            if (name == "Treatment") Treatment = value;
+                            if (name == "Comment") Comment = value;
+                            if (name == "RegistProgName") RegistProgName = value;
+                            if (name == "RegistTechName") RegistTechName = value;
+                            if (name == "RegistDateTime") RegistDateTime = DateTime.ParseExact(value, "yyyy/MM/dd HH:mm", CultureInfo.InvariantCulture);
+                            if (name == "Origin") Origin = ReadPoint(value);
+                            if (name == "XCal") realityorigin = ReadPoint(value);
+                            if (name == "YCal") realityx = ReadPoint(value);
+                            if (name == "ZCal") realityy = ReadPoint(value);
+                            if (name == "Unit") unit = value;
+                            if (name == "NumRadii") int.Parse(value);
+                        }
+                        if (line.StartsWith("Frame:")) Frame = new Cluster(this, "Frame", 0, ref r);
+                        if (line.StartsWith("Hub:")) Hub = new Cluster(this, "Hub", 0, ref r);
+                        if (line.StartsWith("Radius:"))
+                        {
+                            Radii.Add(new Cluster(this, "Radius", num_radii, ref r));
+                            num_radii++;
+                        }
+                        if (line.StartsWith("AuxSpiral:")) AuxSpiral = new Cluster(this, "AuxSpiral", 0, ref r);
+                        if (line.StartsWith("CapSpiral:")) CapSpiral = new Cluster(this, "CapSpiral", 0, ref r);
                     }
-                    if (line.StartsWith("Frame:")) Frame = new Cluster(this, "Frame", 0, ref r);
-                    if (line.StartsWith("Hub:")) Hub = new Cluster(this, "Hub", 0, ref r);
-                    if (line.StartsWith("Radius:"))
-                    {
-                        Radii.Add(new Cluster(this, "Radius", num_radii, ref r));
-                        num_radii++;
-                    }
-                    if (line.StartsWith("AuxSpiral:")) AuxSpiral = new Cluster(this, "AuxSpiral", 0, ref r);
-                    if (line.StartsWith("CapSpiral:")) CapSpiral = new Cluster(this, "CapSpiral", 0, ref r);
-                }
                 
+                }
             }
-            r.Close();
+            finally
+            {
+                r.Close();
+            }
 
             RealityScale = new Scale(realityorigin, realityx, realityy, unit);
             UpdateMinAndMaxXY();
@@ -233,7 +242,7 @@ namespace TheseusAD
             s += "Comment: " + Comment + "\n";
             s += "RegistProgName: " + RegistProgName + "\n";
             s += "RegistTechName: " + RegistTechName + "\n";
-            s += "RegistDateTime: " + RegistDateTime.ToString("yyyy/MM/dd HH:mm") + "\n";
+            s += "RegistDateTime: " + RegistDateTime.ToString("yyyy/MM/dd HH:mm", CultureInfo.InvariantCulture) + "\n";
             s += "Origin: " + "(" + Origin.X + ", " + Origin.Y + ")" + "\n";
             s += "XCal: " + "(" + RealityScale.XCal.X + ", " + RealityScale.XCal.Y + ")" + "\n";
             s += "YCal: " + "(" + RealityScale.YCal.X + ", " + RealityScale.YCal.Y + ")" + "\n";
@@ -304,7 +313,7 @@ namespace TheseusAD
                 NodeLinked = new List<string>();
             }
 
-            if (NodeLinked.Contains(cluster.Name)) return;
+            if (cluster == null || NodeLinked.Contains(cluster.Name)) return;
 
             List<Node> ns = cluster.Nodes;
 
@@ -409,22 +418,25 @@ namespace TheseusAD
             {
                 Canvas.DrawLine(p, t.StartNode.Point, t.EndNode.Point);
             }
+            p.Dispose();
         }
 
         public void RenderPOI()
         {
             Point p = Origin; int size = 10;
             Rectangle r = new Rectangle(p.X - size / 2, p.Y - size / 2, size, size);
-            Canvas.FillRectangle(new SolidBrush(Color.LightBlue), r);
-            Canvas.DrawRectangle(new Pen(Color.White, 3), r);
+            using (var brush = new SolidBrush(Color.LightBlue)) Canvas.FillRectangle(brush, r);
+            using (var pen = new Pen(Color.White, 3)) Canvas.DrawRectangle(pen, r);
         }
 
         public void RenderText(string s, Point p, bool isSmallText)
         {
-            Canvas.DrawString(s, isSmallText ? TheseusAD.FontSmall : TheseusAD.FontMain, 
-                new SolidBrush(Color.DarkGray), p);
-            Canvas.DrawString(s, isSmallText ? TheseusAD.FontSmall : TheseusAD.FontMain, 
-                new SolidBrush(Color.Yellow), new Point(p.X - 1, p.Y - 1));
+            using (var shadow = new SolidBrush(Color.DarkGray))
+                Canvas.DrawString(s, isSmallText ? TheseusAD.FontSmall : TheseusAD.FontMain, 
+                    shadow, p);
+            using (var text = new SolidBrush(Color.Yellow))
+                Canvas.DrawString(s, isSmallText ? TheseusAD.FontSmall : TheseusAD.FontMain, 
+                    text, new Point(p.X - 1, p.Y - 1));
         }
 
         public void RenderRadiiIds()
@@ -454,6 +466,7 @@ namespace TheseusAD
                 DrawArrow(pen, p, angle, 40);
 
                 Node coNode = node.CoNode;
+                if (coNode == null) return;
                 int cId = coNode.CId;
 
                 int nId = Radii[cId].GetNodeId(coNode);
@@ -473,14 +486,15 @@ namespace TheseusAD
             {
                 RenderCoNodeCross(pen2, AuxSpiral.Nodes[n]);
             }
+            pen2.Dispose();
         }
 
         public void MarkPoint(Point p, Color c)
         {
             int r = 16;
-            Canvas.FillEllipse(new SolidBrush(c), p.X - r, p.Y - r, 2 * r, 2 * r);
+            using (var brush = new SolidBrush(c)) Canvas.FillEllipse(brush, p.X - r, p.Y - r, 2 * r, 2 * r);
             r -= 4;
-            Canvas.DrawEllipse(new Pen(Color.Blue), p.X - r, p.Y - r, 2 * r, 2 * r);
+            using (var pen = new Pen(Color.Blue)) Canvas.DrawEllipse(pen, p.X - r, p.Y - r, 2 * r, 2 * r);
         }
         public void MarkPoint(Point p)
         {

@@ -82,7 +82,7 @@ namespace TheseusAD
         /// </summary>
         public Web LoadWebTV(string filename)
         {
-            string data = new StreamReader(filename).ReadToEnd();
+            string data = File.ReadAllText(filename);
             int id = 0;
             var web = new Web();
             web.FileVersion = ReadNextString(data, ref id);
@@ -96,7 +96,7 @@ namespace TheseusAD
             // Day and hour may lack a leading zero, so one is padded to match "dd/MM/yy HH:mm",
             // e.g. "5/03/98" becomes "05/03/98".
             string formattedTDate = (tDate.Length < 8 ? "0" + tDate : tDate) + " " + (tTime.Length < 5 ? "0" + tTime : tTime);
-            web.RegistDateTime = DateTime.ParseExact(formattedTDate, "dd/MM/yy HH:mm", CultureInfo.CurrentCulture);
+            web.RegistDateTime = DateTime.ParseExact(formattedTDate, "dd/MM/yy HH:mm", CultureInfo.InvariantCulture);
             web.Origin = ReadNextPoint(data, ref id);
             var floorLeft = ReadNextPoint(data, ref id);
             var floorRight = ReadNextPoint(data, ref id);

@@ -342,7 +342,7 @@ namespace TheseusAD
         public void CutAuxSpiralThread(Motor motor, double angle)
         {
             string legId = motor.GetLegId();
-            Node startNode = GetSpiderLegNode(legId).CoNode;
+            Node startNode = GetSpiderLegNode(legId)?.CoNode;
 
             if (startNode == null)
             {
