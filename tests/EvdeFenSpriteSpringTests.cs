@@ -205,5 +205,23 @@ namespace Tests
             Assert.DoesNotContain(system.Springs, sp => sp.Node1 == middle || sp.Node2 == middle);
             Assert.Equal(3, system.Nodes.Count);
         }
+
+        [Fact]
+        public void E11_CoincidentNodesAndUnmatchedCut()
+        {
+            var system = new SpringSystem2D(new Rectangle(0, 0, 200, 200));
+            system.AddChain(100, 20, 3, 60, true, false);
+            Node2D split = system.TrySplitSpring(new Point(100, 80), 1, out _, out _);
+            Assert.Equal(system.Nodes[1].P.AsPoint(), split.P.AsPoint());
+            SpringSystem2D copy = system.Copy();
+            Assert.Equal(system.Nodes.Count, copy.Nodes.Count);
+            for (int i = 0; i < 20; i++) system.Update();
+            Assert.False(double.IsNaN(split.P.X + split.P.Y + system.Nodes[2].P.Y));
+
+            int springs = system.Springs.Count;
+            system.TrySelectNode(new Point(100, 20));
+            system.CutSpringBeforeSelectedNode();
+            Assert.Equal(springs, system.Springs.Count);
+        }
     }
 }

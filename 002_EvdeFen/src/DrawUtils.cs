@@ -14,16 +14,16 @@ namespace EvdeFen
         {
             Rectangle imgcircle
                 = new Rectangle(x - r, y - r, 2 * r, 2 * r);
-            g.FillEllipse(new SolidBrush(fillColor), imgcircle);
-            g.DrawEllipse(new Pen(frameColor, 1f), imgcircle);
+            using (var brush = new SolidBrush(fillColor)) g.FillEllipse(brush, imgcircle);
+            using (var pen = new Pen(frameColor, 1f)) g.DrawEllipse(pen, imgcircle);
         }//end function DrawDot
 
         public static void DrawDot(Graphics g, Point p, int r, Color frameColor, Color fillColor)
         {
             Rectangle imgcircle
                 = new Rectangle(p.X - r, p.Y - r, 2 * r, 2 * r);
-            g.FillEllipse(new SolidBrush(fillColor), imgcircle);
-            g.DrawEllipse(new Pen(frameColor, 1f), imgcircle);
+            using (var brush = new SolidBrush(fillColor)) g.FillEllipse(brush, imgcircle);
+            using (var pen = new Pen(frameColor, 1f)) g.DrawEllipse(pen, imgcircle);
         }//end function DrawDot
 	}
 }

@@ -55,6 +55,7 @@ namespace EvdeFen
                 // Set the scanline to the next row.
                 x += bitmapBytesLength;
             }
+            bitmap.Dispose();
 
             return colors;
         }

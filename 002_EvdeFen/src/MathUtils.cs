@@ -100,10 +100,10 @@ namespace EvdeFen
         //result between -PI and PI
         public static double GetRelativeAngle(double angle1, double angle2)
         {
-            // Reducing each angle gives a difference inside (-2π, 2π), and one wrap brings it into
+            // Reducing the difference gives a value inside (-2π, 2π), and one wrap brings it into
             // [-π, π]. For angle1 = 0.1 and angle2 = 6.2 the difference is -6.1, which wraps to
             // about 0.183.
-            double angle = angle1 % TWOPI - angle2 % TWOPI;
+            double angle = (angle1 - angle2) % TWOPI;
             if (angle > Math.PI) angle = -TWOPI + angle;
             else if (angle < -Math.PI) angle = TWOPI + angle;
             return angle;
@@ -112,7 +112,7 @@ namespace EvdeFen
         public static double GetRelativeAngleDEG(double angle1, double angle2)
         {
             // The same wrap in degrees: angle1 = 10 and angle2 = 350 gives -340, which becomes 20.
-            double angle = angle1 % 360 - angle2 % 360;
+            double angle = (angle1 - angle2) % 360;
             if (angle > 180) angle = -360 + angle;
             else if (angle < -180) angle = 360 + angle;
             return angle;

@@ -13,7 +13,7 @@ namespace EvdeFen
         public double D = 0;
         public double K;
         public double B;
-        private bool IsString;
+        internal bool IsString;
         public Spring2D(Node2D node1, Node2D node2, double k, double b, bool isString, double? restDistance)
         {
             this.Node1 = node1;
@@ -42,8 +42,9 @@ namespace EvdeFen
         public void Update()
         {
             double dist = Node1.P.Distance(Node2.P);
-            // A string exerts no force while compressed, including the damping term.
-            if (IsString == true && dist < D)
+            // A string exerts no force while compressed, including the damping term. Coincident
+            // nodes give no direction, so no spring acts on them.
+            if (dist == 0 || (IsString == true && dist < D))
             {
                 return;
             }
@@ -53,8 +54,7 @@ namespace EvdeFen
             Vector2D dv2 = Node2.V - Node1.V;
 
             // Force is -K times the stretch, scaled by the direction divided by dist, minus B
-            // times relative velocity; with coincident nodes dist is zero and the result is not
-            // finite.
+            // times relative velocity.
             double Fx1 = -K * (dist - D) * (v1.X / dist) - B * dv1.X;
             double Fy1 = -K * (dist - D) * (v1.Y / dist) - B * dv1.Y;
             double Fx2 = -K * (dist - D) * (v2.X / dist) - B * dv2.X;

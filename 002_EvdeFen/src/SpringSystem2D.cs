@@ -45,25 +45,23 @@ namespace EvdeFen
         {
             SpringSystem2D b = new SpringSystem2D(Frame);
             b.Nodes = Nodes.Select(a => a.Copy()).ToList();
-            // Nodes are matched by integer position packed as X*10000+Y, so two nodes sharing a
-            // rounded position make ToDictionary throw, and a Y of 10000 or more can collide with
-            // another X.
-            var d = b.Nodes.Select(a => a).ToDictionary(x => (int)x.P.X * 10000 + (int)x.P.Y, y => y);
+            // Each original node is matched to its copy at the same index, so nodes that share a
+            // position stay apart.
+            var d = Nodes.Zip(b.Nodes, (o, c) => new { o, c }).ToDictionary(x => x.o, x => x.c);
 
             for (int i = 0; i < Springs.Count; i++)
             {
                 Spring2D sp = Springs[i];
-                // Copied springs are always strings, whatever IsString the source had.
                 b.Springs.Add(new Spring2D(
-                    d[(int)sp.Node1.P.X * 10000 + (int)sp.Node1.P.Y],
-                    d[(int)sp.Node2.P.X * 10000 + (int)sp.Node2.P.Y],
+                    d[sp.Node1],
+                    d[sp.Node2],
                     sp.K,
                     sp.B,
-                    true,
+                    sp.IsString,
                     sp.D));
             }
 
-            b.SelectedNode = SelectedNode == null ? null : d[(int)SelectedNode.P.X * 10000 + (int)SelectedNode.P.Y];
+            b.SelectedNode = SelectedNode == null ? null : d[SelectedNode];
             b.SelectedSpring = null;
             if (SelectedSpring != null)
             {
@@ -192,6 +190,7 @@ namespace EvdeFen
                     pen = new Pen(Color.OrangeRed, 8);
                 }
                 g.DrawLine(pen, s.Node1.P.AsPoint(), s.Node2.P.AsPoint());
+                pen.Dispose();
             }
             if (RNM != RNMType.None)
             {
@@ -207,19 +206,19 @@ namespace EvdeFen
                     // pixel is also drawn as selected.
                     if (SelectedNode == null || (SelectedNode != null && p != SelectedNode.P.AsPoint()))
                     {
-                        g.FillEllipse(new SolidBrush(c), rect);
-                        g.DrawEllipse(new Pen(c), rect);
+                        using (var brush = new SolidBrush(c)) g.FillEllipse(brush, rect);
+                        using (var nodePen = new Pen(c)) g.DrawEllipse(nodePen, rect);
                     }
                     else
                     {
                         r = 5;
                         rect = new Rectangle(p.X - r, p.Y - r, r * 2, r * 2);
-                        g.FillEllipse(new SolidBrush(c), rect);
-                        g.DrawEllipse(new Pen(c, 3), rect);
+                        using (var brush = new SolidBrush(c)) g.FillEllipse(brush, rect);
+                        using (var nodePen = new Pen(c, 3)) g.DrawEllipse(nodePen, rect);
                     }
                 }
             }
-            g.DrawRectangle(new Pen(Color.White, 5), Frame);
+            using (var framePen = new Pen(Color.White, 5)) g.DrawRectangle(framePen, Frame);
         }
 
         public bool TrySelectNode(Point p)
@@ -325,18 +324,17 @@ namespace EvdeFen
             {
                 return;
             }
-            int id_cut = 0;
+            int id_cut = -1;
             for (int i = 0; i < Springs.Count; i++)
             {
                 // The last spring whose second node sits on the selected node's rounded position
-                // is cut; with no match the spring at index 0 is removed, and an empty list makes
-                // RemoveAt throw.
+                // is cut; with no match no spring is removed.
                 if (Springs[i].Node2.P.AsPoint() == SelectedNode.P.AsPoint())
                 {
                     id_cut = i;
                 }
             }
-            Springs.RemoveAt(id_cut);
+            if (id_cut >= 0) Springs.RemoveAt(id_cut);
             SelectedNode = null;
         }
     }

@@ -68,63 +68,69 @@ namespace EvdeFen
             StreamReader sr = new StreamReader(PathAnimationSequences + filename);
             String line;
             
-            while ((line = sr.ReadLine()) != null)
+            // The reader is closed even when a line fails to parse.
+            try
             {
-                // Blank lines and lines starting with '#' are skipped; every other line must
-                // contain a colon, or segmentedLine[1] throws IndexOutOfRangeException.
-                if (line.Length > 0 && line.Substring(0, 1) != "#")
+                while ((line = sr.ReadLine()) != null)
                 {
-                    // Only the text between the first and second colon becomes the value; "Frame
-                    // 01: 0, 0, 32, 48, 2, 0" gives the name "Frame 01" and six comma-separated
-                    // values.
-                    String[] segmentedLine = line.Split(':');
-                    String variableName = segmentedLine[0].Trim();
-                    String variableValue = segmentedLine[1].Trim();
-                    String[] values = variableValue.Split(',');
-
-                    if (variableName == "SpriteSheetBitmapName")
+                    // Blank lines and lines starting with '#' are skipped; every other line must
+                    // contain a colon, or segmentedLine[1] throws IndexOutOfRangeException.
+                    if (line.Length > 0 && line.Substring(0, 1) != "#")
                     {
-                        BitmapName = variableValue;
-                    }
+                        // Only the text between the first and second colon becomes the value; "Frame
+                        // 01: 0, 0, 32, 48, 2, 0" gives the name "Frame 01" and six comma-separated
+                        // values.
+                        String[] segmentedLine = line.Split(':');
+                        String variableName = segmentedLine[0].Trim();
+                        String variableValue = segmentedLine[1].Trim();
+                        String[] values = variableValue.Split(',');
 
-                    if (variableName == "Zoom")
-                    {
-                        Zoom = Utils.GetInt(variableValue);
-                    }
-
-                    if (variableName == "AnimationSequence")
-                    {
-                        // "walk, 5, 1" makes sequence "walk" with Speed 5 and Direction 1; a
-                        // repeated name replaces the earlier sequence together with its frames.
-                        Sequence[values[0].Trim()] = new AnimationSequence()
+                        if (variableName == "SpriteSheetBitmapName")
                         {
-                            Name = values[0].Trim(),
-                            Speed = Utils.GetInt(values[1].Trim()),
-                            Direction = Utils.GetInt(values[2].Trim()),
-                            Frame = new List<Rectangle>(),
-                            Offset = new List<Point>()
-                        };
-                    }
+                            BitmapName = variableValue;
+                        }
 
-                    // The number after "Frame" is ignored, and line order alone sets the frame
-                    // index; a Frame line before any AnimationSequence line throws, because Last()
-                    // on empty keys fails.
-                    if (variableName.StartsWith("Frame"))
-                    {
-                        // Values 0 to 3 are the source rectangle (left, top, width, height) on the
-                        // sheet, and values 4 and 5 are the drawing offset kept at the same index
-                        // in Offset.
-                        Sequence[Sequence.Keys.Last()].Frame.Add(new Rectangle(Utils.GetInt(values[0].Trim()),
-                                                                                Utils.GetInt(values[1].Trim()),
-                                                                                Utils.GetInt(values[2].Trim()),
-                                                                                Utils.GetInt(values[3].Trim())));
-                        Sequence[Sequence.Keys.Last()].Offset.Add(new Point(Utils.GetInt(values[4].Trim()),
-                                                                                Utils.GetInt(values[5].Trim())));
-                    }
-                }
-            }//wend
+                        if (variableName == "Zoom")
+                        {
+                            Zoom = Utils.GetInt(variableValue);
+                        }
 
-            sr.Close();
+                        if (variableName == "AnimationSequence")
+                        {
+                            // "walk, 5, 1" makes sequence "walk" with Speed 5 and Direction 1; a
+                            // repeated name replaces the earlier sequence together with its frames.
+                            Sequence[values[0].Trim()] = new AnimationSequence()
+                            {
+                                Name = values[0].Trim(),
+                                Speed = Utils.GetInt(values[1].Trim()),
+                                Direction = Utils.GetInt(values[2].Trim()),
+                                Frame = new List<Rectangle>(),
+                                Offset = new List<Point>()
+                            };
+                        }
+
+                        // The number after "Frame" is ignored, and line order alone sets the frame
+                        // index; a Frame line before any AnimationSequence line throws, because Last()
+                        // on empty keys fails.
+                        if (variableName.StartsWith("Frame"))
+                        {
+                            // Values 0 to 3 are the source rectangle (left, top, width, height) on the
+                            // sheet, and values 4 and 5 are the drawing offset kept at the same index
+                            // in Offset.
+                            Sequence[Sequence.Keys.Last()].Frame.Add(new Rectangle(Utils.GetInt(values[0].Trim()),
+                                                                                    Utils.GetInt(values[1].Trim()),
+                                                                                    Utils.GetInt(values[2].Trim()),
+                                                                                    Utils.GetInt(values[3].Trim())));
+                            Sequence[Sequence.Keys.Last()].Offset.Add(new Point(Utils.GetInt(values[4].Trim()),
+                                                                                    Utils.GetInt(values[5].Trim())));
+                        }
+                    }
+                }//wend
+            }
+            finally
+            {
+                sr.Close();
+            }
         }//end function loadsequencedata
 
         /// <summary>
@@ -165,6 +171,11 @@ namespace EvdeFen
         {
             // Remembered so that SaveSequenceData writes the sheet name back.
             BitmapName = filename;
+            // A reload releases the previous sheet and its flipped copies first.
+            Bitmap?.Dispose();
+            BitmapHorFlipped?.Dispose();
+            BitmapVerFlipped?.Dispose();
+            BitmapHorVerFlipped?.Dispose();
             Bitmap = new Bitmap(PathSpriteSheets + filename);
             // The color at pixel (1,1) becomes transparent everywhere, so the sheet must be at
             // least 2×2 and its background must match that pixel.
