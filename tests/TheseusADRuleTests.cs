@@ -110,6 +110,10 @@ namespace Tests
             Rules.PutFact("capPropDist", "60");
             LowCog.DoBehavior("ConsiderReverse");
             Assert.Equal("muchSpaceLost", Status(App));
+            Rules.PutFact("actionStatus", "spiralTracking");
+            Rules.PutFact("perTouchSenseCross", "Frame");
+            LowCog.DoBehavior("ConsiderRevPeters");
+            Assert.Equal("muchSpaceLost", Status(App));
 
             Rules.PutFact("actionStatus", "spiralTracking");
             Rules.PutFact("minSpiralDist", "1");
