@@ -480,9 +480,10 @@ namespace TheseusAD {
                         var tempLine = new List<Point>();
                         tempLine.AddRange(line);
                         RPoints.Add(tempLine.ToArray());
+                        // A run of fewer than two points has no line to draw.
+                        RPoints.RemoveAll(a => a.Length < 2);
                     }
-                    // A run of fewer than two points has no line to draw.
-                    foreach (var points in RPoints.Where(a => a.Length > 1)) {
+                    foreach (var points in RPoints) {
                         g.DrawLines(pen, points);
                     }
                 }
