@@ -115,7 +115,7 @@ namespace TheseusAD
 
             Paint += MainForm_Paint;
             SizeChanged += MainForm_SizeChanged;
-            MouseClick += RTB_MouseClick;
+            MouseClick += MainForm_MouseClick;
             MouseDown += MainForm_MouseDown;
             MouseUp += MainForm_MouseUp;
             MouseMove += MainForm_MouseMove;
@@ -123,7 +123,7 @@ namespace TheseusAD
             RTB.KeyDown += RTB_KeyDown;
             // While a run hides RTB, the form itself gets the keys, Escape among them.
             KeyDown += RTB_KeyDown;
-            MouseWheel += RTB_MouseWheel;
+            MouseWheel += MainForm_MouseWheel;
 
             // Startup facts are loaded with verbose output off, then it is switched back on for
             // the simulation.
@@ -493,7 +493,6 @@ namespace TheseusAD
         private void SelectNextNodeInCluster()
         {
             Node node = SelectedWebCluster.GetNodeNear(World.Web.MarkP.Value);
-            int? id = SelectedWebCluster.GetNodeIdNear(World.Web.MarkP.Value);
             Node next = SelectedWebCluster.GetNextNode(node);
 
             if (next != null)
@@ -505,7 +504,6 @@ namespace TheseusAD
         private void SelectPreviousNodeInCluster()
         {
             Node node = SelectedWebCluster.GetNodeNear(World.Web.MarkP.Value);
-            int? id = SelectedWebCluster.GetNodeIdNear(World.Web.MarkP.Value);
             Node prev = SelectedWebCluster.GetPrevNode(node);
 
             if (prev != null)
@@ -632,16 +630,16 @@ namespace TheseusAD
             }
         }
 
-        private void RTB_MouseWheel(object sender, MouseEventArgs e)
+        private void MainForm_MouseWheel(object sender, MouseEventArgs e)
         {
             // One wheel notch (Delta 120) changes the zoom by 0.2. The zoom never drops below 0.1,
             // so it cannot reach zero or turn negative.
-            UserScale += ((float)e.Delta / 120f * 0.2f);
+            UserScale += e.Delta / 120f * 0.2f;
             if (UserScale <= 0.1f) UserScale = 0.1f;
             Refresh();
         }
 
-        private void RTB_MouseClick(object sender, MouseEventArgs e)
+        private void MainForm_MouseClick(object sender, MouseEventArgs e)
         {
             if (World == null) return;
 
