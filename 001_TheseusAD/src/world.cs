@@ -192,7 +192,7 @@ namespace TheseusAD
         {
             Leg legA = Spider.RightFrontLeg;
             Leg legB = Spider.LeftFrontLeg;
-            double prosomaRad = ((double)(Spider.ProsomaDiameter) / 2.0);
+            double prosomaRad = Spider.ProsomaDiameter / 2.0;
 
             Point origin = new Point(0, 0);
             // Unlike GetMaxSpiderLegDist, the right leg is taken at its full-stretch angle, which
@@ -379,7 +379,7 @@ namespace TheseusAD
 
         private void UpdateBodyByMotor(Motor motor)
         {
-            double prosomaRad = ((double)(Spider.ProsomaDiameter) / 2);
+            double prosomaRad = Spider.ProsomaDiameter / 2;
             // The body is pulled back from the moved leg, opposite the leg's world direction
             // (SpiderAngle + BaseAngle), by leg length plus prosoma radius. The other front leg is
             // then re-placed from that body position.
@@ -399,7 +399,7 @@ namespace TheseusAD
         private void UpdateBodyByLegs()
         {
             Leg periperalLeg = Spider.CNS.LowCog.PeriperalLeg;
-            double prosomaRad = ((double)(Spider.ProsomaDiameter) / 2.0);
+            double prosomaRad = Spider.ProsomaDiameter / 2.0;
 
             // The body is only recomputed when the peripheral leg is at least its full reach away
             // from the body. While that leg can still reach, the body keeps its position.
@@ -627,7 +627,7 @@ namespace TheseusAD
         {
             Leg legA = Spider.RightFrontLeg;
             Leg legB = Spider.LeftFrontLeg;
-            double prosomaRad = ((double)(Spider.ProsomaDiameter) / 2.0);
+            double prosomaRad = Spider.ProsomaDiameter / 2.0;
 
             Point origin = new Point(0, 0);
             Point p1 = EvdeFen.MathUtils.TranslatePoint(origin, legB.BaseAngle, legB.GetCurrentPostureLength() + prosomaRad);
