@@ -469,17 +469,13 @@ namespace TheseusAD {
                                 line.Add(node.Point);
                             }
                             else if (prev != null && node.ThreadConnected) {
-                                var templine = new List<Point>();
-                                templine.AddRange(line);
-                                RPoints.Add(templine.ToArray());
+                                RPoints.Add(line.ToArray());
                                 line = new List<Point>();
                                 line.Add(node.Point);
                             }
                             prev = node;
                         }
-                        var tempLine = new List<Point>();
-                        tempLine.AddRange(line);
-                        RPoints.Add(tempLine.ToArray());
+                        RPoints.Add(line.ToArray());
                         // A run of fewer than two points has no line to draw.
                         RPoints.RemoveAll(a => a.Length < 2);
                     }
