@@ -274,9 +274,9 @@ namespace TheseusAD
                 // The loop ends when a rule fires, or when the cursor returns to 0/0 after having
                 // started from 0/0. If the call starts mid-list, it first runs to the end of the
                 // list, and the pass counted from 0/0 then follows.
-                bool risCyled = RuleSequenceId == 0 && RuleId == 0 && Cycled;
+                bool isCycleComplete = RuleSequenceId == 0 && RuleId == 0 && Cycled;
 
-                Fired = isFiring || risCyled;
+                Fired = isFiring || isCycleComplete;
             }
         }
 

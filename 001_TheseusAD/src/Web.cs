@@ -287,7 +287,7 @@ namespace TheseusAD
         public Node GetNextNode(Node node, double angle)
         {
             bool isTraversing = true;
-            Node session_check = null;
+            Node previous_node = null;
 
             Cluster cluster = GetCluster(node);
             Node current_node = node;
@@ -295,8 +295,8 @@ namespace TheseusAD
             {
                 current_node = cluster.GetNextNode(current_node, angle);
                 
-                isTraversing = current_node != null && current_node.CoNode == null && current_node != session_check;
-                session_check = current_node;
+                isTraversing = current_node != null && current_node.CoNode == null && current_node != previous_node;
+                previous_node = current_node;
             }
             return current_node;
         }
@@ -481,12 +481,12 @@ namespace TheseusAD
         }
         public void RenderAuxSpiralCoNodeCrosses()
         {
-            Pen pen2 = new Pen(Color.Red, 8);
+            Pen pen = new Pen(Color.Red, 8);
             for (int n = 0; n < AuxSpiral.Nodes.Count; n++)
             {
-                RenderCoNodeCross(pen2, AuxSpiral.Nodes[n]);
+                RenderCoNodeCross(pen, AuxSpiral.Nodes[n]);
             }
-            pen2.Dispose();
+            pen.Dispose();
         }
 
         public void MarkPoint(Point p, Color c)
