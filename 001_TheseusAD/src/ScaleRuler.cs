@@ -116,11 +116,9 @@ namespace TheseusAD
             int xOff = CM(0.6);
             int yOff = CM(0.2);
 
-            int XX = CM(0.6);
-            int YY = CM(0.2);
             // The background is the 10 cm ruler plus margins equal to the offsets on each side, so
             // the ruler sits inset by (xOff, yOff).
-            Rectangle rect = new Rectangle(0, 0, XX + CM(10.0) + XX, YY + RulerHeight + CM(0.2) + YY);
+            Rectangle rect = new Rectangle(0, 0, xOff + CM(10.0) + xOff, yOff + RulerHeight + CM(0.2) + yOff);
 
             using (var brush = new SolidBrush(Color.FromArgb(50, 0, 255, 0))) g.FillRectangle(brush, rect);
             g.DrawRectangle(Pens.DimGray, rect);
@@ -137,8 +135,8 @@ namespace TheseusAD
                     x.ToString(),                        // Text
                     TheseusAD.FontLog,                          // Font Type
                     Brushes.White,                              // Brush
-                    (float)pos,                                 // X-Pos
-                    (float)(RulerHeight + 10),                  // Y-Pos
+                    pos,                                        // X-Pos
+                    RulerHeight + 10,                           // Y-Pos
                     txtFormat);
             }
             
@@ -146,8 +144,8 @@ namespace TheseusAD
                 "cm",                                        // Text
                 TheseusAD.FontLog,                                  // Font Type
                 Brushes.White,                                      // Brush
-                (float)CM(10.3),                                    // X-Pos
-                (float)CM(0.1),                                     // Y-Pos
+                CM(10.3),                                           // X-Pos
+                CM(0.1),                                            // Y-Pos
                 txtFormat);
 
             // These are the millimetre ticks, 100 of them covering 0 to 9.9 cm. They overlap the
@@ -208,8 +206,8 @@ namespace TheseusAD
                     i.ToString(),                              // Text
                     TheseusAD.FontMain,                        // Font Type
                     Brushes.White,                              // Brush
-                    (float)pos,                                 // X-Pos
-                    (float)(height + 30),                       // Y-Pos
+                    pos,                                        // X-Pos
+                    height + 30,                                // Y-Pos
                     txtFormat);
             }
 
@@ -217,8 +215,8 @@ namespace TheseusAD
                 "cm",                                       // Text
                 TheseusAD.FontMain,                         // Font Type
                 Brushes.White,                              // Brush
-                (float)(width + 3 * (int)deltaXsmall),      // X-Pos
-                (float)(int)deltaXsmall,                    // Y-Pos
+                width + 3 * (int)deltaXsmall,               // X-Pos
+                (int)deltaXsmall,                           // Y-Pos
                 txtFormat);
 
             for (int i = 0; i < 100; i++)
