@@ -107,7 +107,7 @@ namespace TheseusAD
             double val = f.dMax - f.dMin;
             // Step size follows the range width. Example: range 0..20 gives 0.5, and range 0..0.5
             // gives 0.01.
-            t.Increment = (val > 50) ? 1 : (val > 10) ? (decimal)0.5 : (val > 1) ? (decimal)0.1 : (val > 0.1) ? (decimal)0.01 : (decimal)0.001;
+            t.Increment = (val > 50) ? 1 : (val > 10) ? 0.5m : (val > 1) ? 0.1m : (val > 0.1) ? 0.01m : 0.001m;
             // Assigning a value outside Minimum..Maximum throws, so dValue must lie within
             // dMin..dMax for every parameter.
             t.Value = (decimal)f.dValue;
