@@ -23,10 +23,10 @@ namespace EvdeFen
                                                     ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
             // Stride is the byte length of one row, which can include padding, so the buffer size
             // and each row's start use stride rather than Width·4.
-            int bitmapBytesLength = bitmapData.Stride;
+            int stride = bitmapData.Stride;
 
             // Declare an array to hold the bytes of the bitmap.
-            byte[] bitmapBytes = new byte[bitmapBytesLength * bitmap.Height];
+            byte[] bitmapBytes = new byte[stride * bitmap.Height];
 
             // Copy the RGB values into the array.
             Marshal.Copy(bitmapData.Scan0, bitmapBytes, 0, bitmapBytes.Length);
@@ -36,12 +36,12 @@ namespace EvdeFen
 
             // Create Array of colors
             Color[,] colors = new Color[bitmap.Width, bitmap.Height];
-            int x = 0;
+            int rowStart = 0;
 
             for (int y = 0; y < bitmap.Height; y++)
             {
-                int a = x;
-                for (int z = 0; z < bitmap.Width; z++)
+                int a = rowStart;
+                for (int x = 0; x < bitmap.Width; x++)
                 {
                     // In memory each pixel is stored blue, green, red, alpha, so the bytes are
                     // reordered for FromArgb; the pixel at column 2 of row 1 starts at stride + 8.
@@ -49,11 +49,11 @@ namespace EvdeFen
                     byte green = bitmapBytes[a + 1];
                     byte red = bitmapBytes[a + 2];
                     byte alpha = bitmapBytes[a + 3];
-                    colors[z, y] = Color.FromArgb(alpha, red, green, blue);
+                    colors[x, y] = Color.FromArgb(alpha, red, green, blue);
                     a += 4;
                 }
                 // Set the scanline to the next row.
-                x += bitmapBytesLength;
+                rowStart += stride;
             }
             bitmap.Dispose();
 
