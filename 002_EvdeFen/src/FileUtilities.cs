@@ -54,8 +54,7 @@ namespace EvdeFen
                 filesize += fi.Length;
             }
             // Uses decimal megabytes with integer division, so 2,500,000 bytes gives 2.
-            long s1 = filesize / 1000000;
-            return (int)s1;
+            return (int)(filesize / 1000000);
         }
 
     }

@@ -20,14 +20,14 @@ namespace EvdeFen
             // The first key in enumeration order is day zero, and Dictionary returns Values in the
             // same order as Keys, so x and y stay paired. Days is truncated, so 36 hours counts as
             // 1, and an empty dictionary throws at x[0].
-            DateTime[] dXVals = ts.Keys.Select(a => a).ToArray();
+            DateTime[] dXVals = ts.Keys.ToArray();
             x[0] = 0;
             for (int a = 1; a < dXVals.Count(); a++)
             {
                 x[a] = dXVals[a].Subtract(dXVals[0]).Days;
 
             }
-            Double[] y = ts.Values.Select(a => a).ToArray();
+            Double[] y = ts.Values.ToArray();
             CalculateRegression(x, y, out slope, out intercept, out rSquared);
 
                 y0 = intercept;
